@@ -1,0 +1,7 @@
+namespace Haulier.Database;
+
+public interface IObject
+{
+	int ID { get; set; }
+	bool Syncing { get; set; }
+}

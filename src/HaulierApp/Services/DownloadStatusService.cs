@@ -1,0 +1,7 @@
+namespace Haulier.Services;
+
+public enum ProcessType
+{
+    Download,
+    Upload
+}

@@ -1,0 +1,7 @@
+namespace Haulier.Services.Interface
+{
+	public interface ILoadingService
+	{
+		Task<IDisposable> Show(string status);
+	}
+}

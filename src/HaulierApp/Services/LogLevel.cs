@@ -1,0 +1,10 @@
+namespace Haulier.Services;
+
+public enum LogLevel
+{
+    Debug,
+    Info,
+    Warning,
+    Error,
+    Critical
+}

@@ -1,0 +1,6 @@
+namespace Haulier.Services;
+
+public interface ILoadingService
+{
+    Task<IDisposable> Show();
+}
