@@ -24,7 +24,9 @@ public enum DeliveryTypeOptions
 	TruckMountedForklift = 6,
 	Courier = 7,
 	PalletNetwork = 8,
-	NextDelivery = 9
+	NextDelivery = 9,
+	Collection = 10,
+	Delivery = 11
 }
 
 public enum ImageStatus

@@ -1,5 +1,6 @@
 using Haulier.Database.Models;
 using System.Text.Json;
+using Image = Haulier.Database.Models.Image;
 
 namespace Haulier.Services;
 

@@ -29,7 +29,7 @@ public partial class CheckDriver : ContentPage
         {
             () => ((SfTextInputLayout)eDriver.Parent!).HasError = string.IsNullOrEmpty(Load.Driver),
             () => ((SfTextInputLayout)eRegistration.Parent!).HasError = string.IsNullOrEmpty(Load.Registration),
-        }.Select(validate => validate());
+        }.Select(validate => validate()).ToList();
         return validators.All(isValid => isValid == false);
     }
 

@@ -3,7 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core;
 using Haulier.Database.Models;
-using Haulier.Services;
+using Haulier.Services.Interface;
 
 namespace Haulier.Layouts;
 

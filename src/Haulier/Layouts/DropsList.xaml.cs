@@ -1,5 +1,5 @@
 using Haulier.Database.Models;
-using Haulier.Services;
+using Haulier.Services.Interface;
 
 namespace Haulier.Layouts
 {
@@ -98,7 +98,7 @@ namespace Haulier.Layouts
         private async void LvDrops_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             if (e.Item is Delivery delivery)
-                await Navigation.PushAsync(new DropDetail(delivery));
+                await Navigation.PushAsync(new DeliveryDetail(delivery));
         }
     }
 }

@@ -61,7 +61,7 @@ public partial class Login : ContentPage
             () => ((SfTextInputLayout)eUsername.Parent).HasError = string.IsNullOrEmpty(Username),
             () => ((SfTextInputLayout)ePassword.Parent).HasError = string.IsNullOrEmpty(Password)
         }
-       .Select(validate => validate())
+       .Select(validate => validate()).ToList()
        .All(isValid => !isValid);
 
     private async void LoginClicked(object sender, EventArgs args)

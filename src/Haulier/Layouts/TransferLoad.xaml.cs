@@ -1,4 +1,3 @@
-using Haulier.Core.Base;
 using Haulier.Database.Models;
 
 namespace Haulier.Layouts;

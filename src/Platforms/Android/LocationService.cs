@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Util;
 using Haulier.Database.Models;
-using Haulier.Services;
 using Haulier.Services.Interface;
 using Debug = Android.Util.Log;
 

@@ -3,7 +3,6 @@ using Android.Content;
 using Android.OS;
 using Android.Runtime;
 using Android.Util;
-using Haulier.Services;
 using Haulier.Services.Interface;
 using System.Dynamic;
 using System.Text.Json;

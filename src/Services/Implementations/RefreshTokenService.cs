@@ -6,16 +6,16 @@ using System.Text.Json.Serialization;
 
 namespace Haulier.Services;
 
-public class RefreshTokenService : IRefreshTokenService
+public class RefreshTokenService : Interface.IRefreshTokenService
 {
     //Token
     MSToken? Token;
 
     //Services
-    private readonly ISettingsService settings;
+    private readonly Interface.ISettingsService settings;
     private readonly ILoggerService logger;
 
-    public RefreshTokenService(ISettingsService settings, ILoggerService logger)
+    public RefreshTokenService(Interface.ISettingsService settings, ILoggerService logger)
     {
         this.settings = settings;
         this.logger = logger;

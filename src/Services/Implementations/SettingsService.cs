@@ -2,7 +2,7 @@ using Haulier.Services.Interface;
 
 namespace Haulier.Services;
 
-public sealed class SettingsService : ISettingsService
+public sealed class SettingsService : Interface.ISettingsService
 {
     public bool MelnoniaMode
     {
@@ -44,7 +44,7 @@ public sealed class SettingsService : ISettingsService
     {
         get
         {
-            ISettingsService settings = App.GetService<ISettingsService>();
+            Interface.ISettingsService settings = App.GetService<Interface.ISettingsService>();
 
             string type = settings.MelnoniaMode ? "melnonia" : "driver";
 

@@ -14,7 +14,7 @@ namespace Haulier.Services.Interface
 		int Delete<T>(int id) where T : IObject, new();
 		int Delete<T>(T obj) where T : IObject, new();
 		void DeleteAll<T>();
-		void Update<T>(T obj) where T : IObject;
+		int Update<T>(T obj) where T : IObject;
 		void DeleteLoadFromDatabase(Load load);
 	}
 }

@@ -2,6 +2,6 @@ namespace Haulier.Services.Interface
 {
 	public interface ILoadingService
 	{
-		Task<IDisposable> Show(string status);
+		Task<IDisposable> Show(string status = "");
 	}
 }

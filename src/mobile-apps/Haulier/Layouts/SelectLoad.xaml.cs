@@ -1,7 +1,7 @@
 using CommunityToolkit.Maui.Behaviors;
 using CommunityToolkit.Maui.Core.Extensions;
 using Haulier.Database.Models;
-using Haulier.Services;
+using ProcessType = Haulier.Services.ProcessType;
 using Haulier.Services.Interface;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Storage;

@@ -1,0 +1,9 @@
+namespace Haulier.Services.Interface
+{
+	public interface ILoggerService
+	{
+		void Info(string message);
+		void Error(string message);
+		string? GetLogFileDir();
+	}
+}

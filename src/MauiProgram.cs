@@ -1,0 +1,21 @@
+using Haulier.Services.Interface;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Haulier;
+
+public static class MauiProgram
+{
+    public static MauiApp CreateMauiApp()
+    {
+        var builder = MauiApp.CreateBuilder();
+        builder.UseMauiApp<App>();
+
+        builder.Services.AddSingleton<ISettingsService, Services.SettingsService>();
+        builder.Services.AddSingleton<ILoggerService, Services.LoggerService>();
+        builder.Services.AddSingleton<IRefreshTokenService, Services.RefreshTokenService>();
+        builder.Services.AddSingleton<ILoadingService, Services.LoadingService>();
+        builder.Services.AddSingleton<ILocationService, Services.LocationService>();
+
+        return builder.Build();
+    }
+}
