@@ -15,6 +15,10 @@ public static class MauiProgram
         builder.Services.AddSingleton<IRefreshTokenService, Services.RefreshTokenService>();
         builder.Services.AddSingleton<ILoadingService, Services.LoadingService>();
         builder.Services.AddSingleton<ILocationService, Services.LocationService>();
+        builder.Services.AddSingleton<IDatabaseService, Services.DatabaseService>();
+        builder.Services.AddSingleton<IFileService, Services.FileService>();
+        builder.Services.AddSingleton<IFunctionsService, Services.FunctionsService>();
+        builder.Services.AddSingleton<IDownloadStatusService, Services.DownloadStatusService>();
 
         return builder.Build();
     }

@@ -63,8 +63,8 @@ namespace SQLiteNetExtensions.Extensions
 
         public static T GetWithChildren<T>(this SQLiteConnection c, object pk, bool recursive = false) where T : new()
         {
-            var item = c.Get<T>(pk);
-            Fill(c, item!, recursive, new());
+            var item = c.Find<T>(pk);
+            if (item != null) Fill(c, item, recursive, new());
             return item;
         }
 
