@@ -19,6 +19,7 @@ public static class MauiProgram
         builder.Services.AddSingleton<IFileService, Services.FileService>();
         builder.Services.AddSingleton<IFunctionsService, Services.FunctionsService>();
         builder.Services.AddSingleton<IDownloadStatusService, Services.DownloadStatusService>();
+        builder.Services.AddSingleton<IAPIService, Services.APIService>();
 
         return builder.Build();
     }

@@ -90,7 +90,7 @@ public class MainLoop : SynchronizationContext
             foreach (var action in _queue.GetConsumingEnumerable())
             {
                 try { action(); }
-                catch (Exception e) { Device.Show("crash: " + e); }
+                catch (Exception e) { Device.Show($"crash: {e.GetType().Name}: {e.Message}"); Console.Error.WriteLine(e); }
                 finally { Interlocked.Decrement(ref _busy); }
             }
         }) { IsBackground = true, Name = "main" };

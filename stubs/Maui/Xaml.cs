@@ -65,7 +65,7 @@ namespace Microsoft.Maui.Controls.Xaml
                     foreach (var item in res.Elements().SelectMany(r => r.Name.LocalName == "ResourceDictionary" ? r.Elements() : [r]))
                         stack[^1][(string)item.Attribute(XName.Get("Key", X))!] = Create(item, stack);
 
-                foreach (var a in el.Attributes().Where(a => !a.IsNamespaceDeclaration && a.Name.LocalName != "Class"))
+                foreach (var a in el.Attributes().Where(a => !a.IsNamespaceDeclaration && (a.Name.NamespaceName != X || a.Name.LocalName == "Name")))
                 {
                     if (a.Name == XName.Get("Name", X))
                     {

@@ -43,6 +43,8 @@ public sealed class Phone
         string? error = null;
         void Do(Action action) => OnMain(() => { try { action(); } catch (Exception e) { error = e.Message; } });
 
+        if (Device.Nav.Alert != null && words.FirstOrDefault() is "tap" or "type" or "item" or "draw")
+            return "! answer the alert first\n" + Screen();
         switch (words.FirstOrDefault())
         {
             case "tap": Do(() => Tap(rest)); break;
@@ -116,26 +118,27 @@ public sealed class Phone
     public string Screen()
     {
         var text = new StringBuilder();
+        void Line(string line) => text.Append(line.ReplaceLineEndings(" ")).Append('\n');
         Device.Loop.Send(_ =>
         {
             var page = TopPage;
-            if (page == null) { text.AppendLine("(no page)"); return; }
-            text.AppendLine($"== {page.GetType().Name}{(page.Title is { } t ? ": " + t : "")} ==");
+            if (page == null) { Line("(no page)"); return; }
+            Line($"== {page.GetType().Name}{(page.Title is { } t ? ": " + t : "")} ==");
             var rows = Visible(page).OfType<ItemsView>().SelectMany(l => l.Rows).ToHashSet();
             foreach (var e in Visible(page))
             {
-                if (rows.Contains(e)) { text.AppendLine($"row {((ItemsView)e.Parent!).Rows.IndexOf((View)e) + 1}: {Row(e)}"); continue; }
+                if (rows.Contains(e)) { Line($"row {((ItemsView)e.Parent!).Rows.IndexOf((View)e) + 1}: {Row(e)}"); continue; }
                 if (rows.Any(r => IsIn(e, r))) continue;
                 var line = Describe(e);
-                if (line != null) text.AppendLine(line);
+                if (line != null) Line(line);
             }
-            if (page.ToolbarItems.Count > 0) text.AppendLine("toolbar: " + string.Join(" | ", page.ToolbarItems.Select(i => i.Text)));
+            if (page.ToolbarItems.Count > 0) Line("toolbar: " + string.Join(" | ", page.ToolbarItems.Select(i => i.Text)));
             if (Device.Nav.Alert is { } alert)
-                text.AppendLine($"alert: {alert.Title}{(alert.Message == null ? "" : ": " + alert.Message)} {string.Join(" ", alert.Buttons.Select(b => $"[{b}]"))}");
+                Line($"alert: {alert.Title}{(alert.Message == null ? "" : ": " + alert.Message)} {string.Join(" ", alert.Buttons.Select(b => $"[{b}]"))}");
         }, null);
         lock (Device.Shown)
         {
-            foreach (var shown in Device.Shown) text.AppendLine(shown);
+            foreach (var shown in Device.Shown) Line(shown);
             Device.Shown.Clear();
         }
         return text.ToString();

@@ -37,7 +37,7 @@ public partial class CheckDriver : ContentPage
     {
         if (!ValidateForm()) return;
 
-        _ = Task.Run(async () =>
+        await Task.Run(async () =>
         {
             Load.Synced = false;
             _database.Save(Load);
