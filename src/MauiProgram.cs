@@ -20,6 +20,7 @@ public static class MauiProgram
         builder.Services.AddSingleton<IFunctionsService, Services.FunctionsService>();
         builder.Services.AddSingleton<IDownloadStatusService, Services.DownloadStatusService>();
         builder.Services.AddSingleton<IAPIService, Services.APIService>();
+        builder.Services.AddSingleton<IEmailService, Services.EmailService>();
 
         return builder.Build();
     }

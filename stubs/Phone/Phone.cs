@@ -92,7 +92,7 @@ public sealed class Phone
         if (TopPage!.ToolbarItems.FirstOrDefault(t => t.Text == what) is { } tool) { tool.Activate(); return; }
         foreach (var e in Visible(TopPage))
         {
-            if (e is Button b && (b.StyleId == what || b.Text == what)) { b.SendClicked(); return; }
+            if (e is Button b && (b.StyleId == what || b.Text == what || b.Values.GetValueOrDefault("ImageSource") as string == what)) { b.SendClicked(); return; }
             if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } tap
                 && (v.StyleId == what || (v as Label)?.Text == what || v.Values.GetValueOrDefault("Source") as string == what))
             {
@@ -156,7 +156,7 @@ public sealed class Phone
     {
         Label l => $"label{Name(l)}: {l.Text}",
         InputView i => $"{(i is Entry ? "entry" : "editor")}{Name(i)}{((i.Parent as SfTextInputLayout)?.Hint is { } h ? $" ({h})" : "")}: {i.Text}",
-        Button b => $"button{Name(b)}: {b.Text}{(b.IsEnabled ? "" : " (disabled)")}",
+        Button b => $"button{Name(b)}: {b.Text ?? b.Values.GetValueOrDefault("ImageSource")}{(b.IsEnabled ? "" : " (disabled)")}",
         Microsoft.Maui.Controls.Image img => $"image{Name(img)}: {img.Values.GetValueOrDefault("Source")}",
         SfTextInputLayout { HasError: true } s => $"error: {s.ErrorText}",
         ProgressBar p => $"progress: {p.Values.GetValueOrDefault("Progress")}",

@@ -33,6 +33,12 @@ public class APIService(Interface.ISettingsService settings, Interface.IRefreshT
 
     private async Task<(bool, string)> Send(HttpMethod method, string path, string json)
     {
+        if (Connectivity.Current.NetworkAccess != NetworkAccess.Internet)
+        {
+            logger.Error($"API {method} {path}: no internet connection");
+            return (false, "No internet connection");
+        }
+
         try
         {
             using var client = await Client();
