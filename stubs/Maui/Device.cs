@@ -70,7 +70,7 @@ public class MainLoop : SynchronizationContext
     readonly BlockingCollection<Action> _queue = new();
     readonly Thread _thread;
     int _busy, _operations;
-    public static int HttpActive;
+    public static int HttpActive, HttpRequests;
 
     static MainLoop()
     {
@@ -78,7 +78,7 @@ public class MainLoop : SynchronizationContext
         {
             InstrumentPublished = (i, l) => { if (i.Name == "http.client.active_requests") l.EnableMeasurementEvents(i); }
         };
-        listener.SetMeasurementEventCallback<long>((_, v, _, _) => Interlocked.Add(ref HttpActive, (int)v));
+        listener.SetMeasurementEventCallback<long>((_, v, _, _) => { Interlocked.Add(ref HttpActive, (int)v); Interlocked.Increment(ref HttpRequests); });
         listener.Start();
     }
 
@@ -121,12 +121,15 @@ public class MainLoop : SynchronizationContext
 
     public void Stop() => _queue.CompleteAdding();
 
-    /// <summary>Waits until nothing is queued, no request is out and every handler has ended or waits for an answer.</summary>
+    /// <summary>
+    /// Waits until nothing is queued, no request is out and every handler has ended or waits for an answer;
+    /// after network traffic, a longer quiet spell lets background work that follows a response finish too.
+    /// </summary>
     public void WaitIdle(int timeoutMs = 30000)
     {
-        var quiet = 0;
+        int quiet = 0, requests = HttpRequests;
         var start = Environment.TickCount64;
-        while (quiet < 8 && Environment.TickCount64 - start < timeoutMs)
+        while (quiet < (HttpRequests == requests ? 8 : 30) && Environment.TickCount64 - start < timeoutMs)
         {
             Thread.Sleep(15);
             var idle = _busy == 0 && Volatile.Read(ref HttpActive) <= 0 && (_operations == 0 || Device.Nav.Alert != null);

@@ -64,5 +64,10 @@ public sealed class Session : IAsyncDisposable
 
     public JsonObject Node(string nid) => Store.Node(nid)!;
 
-    public async ValueTask DisposeAsync() => await _portal.DisposeAsync();
+    public async ValueTask DisposeAsync()
+    {
+        await _portal.DisposeAsync();
+        StandIn.Device.Loop.Stop();
+        Directory.Delete(Phone.DataDir, true);
+    }
 }
