@@ -99,8 +99,10 @@ public class MainLoop : SynchronizationContext
 
     public bool IsMainThread => Thread.CurrentThread == _thread;
 
+    /// <summary>Queues the action; once the phone is off, nothing more runs.</summary>
     public void Post(Action action)
     {
+        if (_queue.IsAddingCompleted) return;
         Interlocked.Increment(ref _busy);
         _queue.Add(action);
     }

@@ -64,10 +64,5 @@ public sealed class Session : IAsyncDisposable
 
     public JsonObject Node(string nid) => Store.Node(nid)!;
 
-    public async ValueTask DisposeAsync()
-    {
-        await _portal.DisposeAsync();
-        StandIn.Device.Loop.Stop();
-        Directory.Delete(Phone.DataDir, true);
-    }
+    public async ValueTask DisposeAsync() => await _portal.DisposeAsync();
 }
