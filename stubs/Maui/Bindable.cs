@@ -157,7 +157,6 @@ namespace Microsoft.Maui.Controls
         public string Path { get; set; } = ".";
         public object? Source { get; set; }
         public IValueConverter? Converter { get; set; }
-        public object? ConverterParameter { get; set; }
 
         internal string[] Parts => Path is "." or "" ? [] : Path.Split('.');
 
@@ -170,7 +169,7 @@ namespace Microsoft.Maui.Controls
                 watch(value, part);
                 value = Read(value, part);
             }
-            if (Converter != null) value = Converter.Convert(value, typeof(object), ConverterParameter, CultureInfo.CurrentCulture);
+            if (Converter != null) value = Converter.Convert(value, typeof(object), null, CultureInfo.CurrentCulture);
             return Format(value);
         }
 

@@ -50,7 +50,6 @@ namespace Microsoft.Maui.Controls
         public IList<View> Children { get; }
     }
 
-    public class StackLayout : Layout { }
     public class VerticalStackLayout : Layout { }
     public class Grid : Layout { }
     public class FlexLayout : Layout { }
@@ -92,18 +91,15 @@ namespace Microsoft.Maui.Controls
 
     public class ToolbarItem : Element
     {
-        readonly Action? _activated;
-        public ToolbarItem() { }
-        public ToolbarItem(string name, string icon, Action activated, ToolbarItemOrder order = ToolbarItemOrder.Default, int priority = 0)
+        readonly Action _activated;
+        public ToolbarItem(string name, string icon, Action activated)
         {
             Text = name;
             _activated = activated;
         }
         public string? Text { get; set; }
-        public void Activate() => _activated?.Invoke();
+        public void Activate() => _activated();
     }
-
-    public enum ToolbarItemOrder { Default, Primary, Secondary }
 
     public interface IGestureRecognizer { }
 
@@ -111,13 +107,10 @@ namespace Microsoft.Maui.Controls
     {
         public int NumberOfTapsRequired { get; set; } = 1;
         public event EventHandler<TappedEventArgs>? Tapped;
-        public void SendTapped(View sender) => Tapped?.Invoke(sender, new TappedEventArgs(null));
+        public void SendTapped(View sender) => Tapped?.Invoke(sender, new TappedEventArgs());
     }
 
-    public class TappedEventArgs(object? parameter) : EventArgs
-    {
-        public object? Parameter { get; } = parameter;
-    }
+    public class TappedEventArgs : EventArgs { }
 
     [ContentProperty(nameof(View))]
     public class ViewCell : Element
@@ -127,10 +120,9 @@ namespace Microsoft.Maui.Controls
 
     public class DataTemplate
     {
-        readonly Func<object>? _create;
-        public DataTemplate() { }
+        readonly Func<object> _create;
         public DataTemplate(Func<object> loadTemplate) => _create = loadTemplate;
-        public virtual object CreateContent() => _create!();
+        public object CreateContent() => _create();
     }
 
     /// <summary>Builds one view per item of ItemsSource from ItemTemplate, so each row's bindings and converters run.</summary>
@@ -171,14 +163,12 @@ namespace Microsoft.Maui.Controls
     public class ListView : ItemsView
     {
         public event EventHandler<ItemTappedEventArgs>? ItemTapped;
-        public void SendTapped(int index) => ItemTapped?.Invoke(this, new ItemTappedEventArgs(this, Items[index], index));
+        public void SendTapped(int index) => ItemTapped?.Invoke(this, new ItemTappedEventArgs(Items[index]));
     }
 
-    public class ItemTappedEventArgs(object group, object item, int itemIndex) : EventArgs
+    public class ItemTappedEventArgs(object item) : EventArgs
     {
-        public object Group { get; } = group;
         public object Item { get; } = item;
-        public int ItemIndex { get; } = itemIndex;
     }
 
     public class CollectionView : ItemsView

@@ -29,7 +29,6 @@ public static class Device
         lock (Timers) Timers.Clear();
         lock (Shown) Shown.Clear();
         DataDir = dataDir; Now = DateTime.UtcNow; Network = true; Landscape = false; Gps = null; NextPhoto = null; LocationGranted = true;
-        Microsoft.Maui.Storage.Preferences.Reset();
     }
 
     public static void Schedule(TimeSpan delay, Action run, object owner)

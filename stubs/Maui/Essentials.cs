@@ -21,7 +21,6 @@ namespace Microsoft.Maui.Storage
 
         public static T Get<T>(string key, T defaultValue) => Default.Get(key, defaultValue);
         public static void Set<T>(string key, T value) => Default.Set(key, value);
-        internal static void Reset() { }
 
         static string FilePath => Path.Combine(Device.DataDir, "preferences.json");
 
@@ -94,7 +93,6 @@ namespace Microsoft.Maui.Storage
     public class FileResult(string fullPath)
     {
         public string FullPath { get; } = fullPath;
-        public string FileName => Path.GetFileName(FullPath);
         public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
     }
 }

@@ -103,9 +103,8 @@ namespace Syncfusion.Maui.ListView
         public DataTemplate? HeaderTemplate
         {
             get => Get<DataTemplate?>();
-            set { Set(value); Header = (View)value!.CreateContent(); Header.Parent = this; }
+            set { Set(value); ((View)value!.CreateContent()).Parent = this; }
         }
-        public View? Header { get; private set; }
         public event EventHandler<ItemTappedEventArgs>? ItemTapped;
         public void SendTapped(int index) => ItemTapped?.Invoke(this, new ItemTappedEventArgs(Items[index]));
     }
