@@ -36,7 +36,7 @@ public class DataTests
         _database.Update(load);
 
         var back = _database.GetLatestLoad();
-        Assert.Equal(["1001"], new[] { back.Title });
+        Assert.Equal("1001", back.Title);
         Assert.Equal([51, 52, 53], back.Deliveries.Select(d => d.Nid).Order());
         Assert.Single(back.Photos);
         var delivery = back.Deliveries.Single(d => d.Nid == 51);
@@ -76,7 +76,7 @@ public class DataTests
         var path = delivery.Photos[0].PhotoPath;
 
         _database.DeleteLoadFromDatabase(saved);
-        App.GetService<IFileService>().DeleteLoadFiles(saved);
+        _files.DeleteLoadFiles(saved);
 
         Assert.Null(_database.GetLatestLoad());
         Assert.Empty(_database.Get<Delivery>());
