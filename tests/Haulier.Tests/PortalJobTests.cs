@@ -41,6 +41,18 @@ public class PortalJobTests
     }
 
     [Fact]
+    public async Task ASignatureDownloadedFromThePortalCountsAsSentAndIsNotSentAgain()
+    {
+        await using var s = await Session.Start();
+        s.Store.AddFile(new System.Text.Json.Nodes.JsonObject { ["filename"] = "s.png", ["filepath"] = "signature/s.png", ["file"] = "" });
+        foreach (var nid in new[] { "101", "102" })
+            s.Store.Patch(nid, new() { ["delivery_status"] = "delivered", ["signature"] = 1 });
+        Assert.Contains("row 1: 1 | Synced | No Photos | Delivered", s.Downloaded());
+        Assert.Contains("== DeliveryList", s.Run("wait 300"));
+        Assert.Single(s.Store.Files());
+    }
+
+    [Fact]
     public async Task ATransferLoadOpensTransferLoad()
     {
         await using var s = await Session.Start();
@@ -81,6 +93,7 @@ public class PortalJobTests
         await using var s = await Session.Start();
         var screen = s.Run("permission location denied\ntype eUsername driver\ntype ePassword haulier\ntap Login");
         Assert.Contains("== LocationRationale: Location ==", screen);
+        Assert.DoesNotContain("button: Not now", screen);
         s.Run("permission location granted\ntap Allow");
         Assert.True(App.GetService<ISettingsService>().LocationAgreement);
         Assert.Contains("== SelectLoad ==", s.Screen);

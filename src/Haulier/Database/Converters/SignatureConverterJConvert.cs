@@ -13,7 +13,12 @@ namespace Haulier.Database.Converters
                 JsonSerializerOptions options)
 
         {
-           return JsonSerializer.Deserialize<Signature>(ref reader, options);
+           var signature = JsonSerializer.Deserialize<Signature>(ref reader, options);
+           if (signature != null)
+           {
+               signature.Status = ImageStatus.Associated;
+           }
+           return signature;
         }
 
         public override void Write(
