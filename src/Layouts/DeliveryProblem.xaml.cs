@@ -86,7 +86,7 @@ public partial class DeliveryProblem : ContentPage
             await sv.ScrollToAsync(cvPhotos, ScrollToPosition.End, true);
             return;
         }
-        if (edNotes.Text is null)
+        if (string.IsNullOrEmpty(edNotes.Text))
         {
             await DisplayAlert("Error", "Please enter a note before saving", "OK");
             await sv.ScrollToAsync(edNotes, ScrollToPosition.End, true);

@@ -67,12 +67,14 @@ public class DropJobTests
     }
 
     [Fact]
-    public async Task DeliveredWithProblemSendsTheNote()
+    public async Task DeliveredWithProblemNeedsANoteThenSendsIt()
     {
         await using var s = Picture(await Session.Start());
         s.Downloaded();
-        s.Run($"item 2\ntap Delivered with Problem\ndraw\ntype eRecipient Ann\ntype edNotes One pallet broken\n{Photo}\n{Photo}\n{Photo}");
-        Assert.Contains("== DeliveryDetail", s.Run("tap Collected with Problem"));
+        s.Run($"item 2\ntap Delivered with Problem\ndraw\ntype eRecipient Ann\n{Photo}\n{Photo}\n{Photo}");
+        Assert.Contains("alert: Error: Please enter a note before saving", s.Run("tap Collected with Problem"));
+        Assert.Equal("awaiting_delivery", (string?)s.Node("103")["delivery_status"]);
+        Assert.Contains("== DeliveryDetail", s.Run("answer OK\ntype edNotes One pallet broken\ntap Collected with Problem"));
         var node = s.Node("103");
         Assert.Equal(("delivered_with_problem", "One pallet broken"), ((string?)node["delivery_status"], (string?)node["status_notes"]));
     }
