@@ -16,10 +16,4 @@ public partial class LocationRationale : ContentPage
         _settings.LocationAgreement = await Permissions.RequestAsync<Permissions.LocationAlways>() == PermissionStatus.Granted;
         await Navigation.PopModalAsync();
     }
-
-    private async void Decline_Clicked(object sender, EventArgs e)
-    {
-        _settings.LocationAgreement = false;
-        await Navigation.PopModalAsync();
-    }
 }
