@@ -1,5 +1,9 @@
+using CommunityToolkit.Maui;
 using Haulier.Services.Interface;
 using Microsoft.Extensions.DependencyInjection;
+using Mopups.Hosting;
+using Syncfusion.Maui.Core.Hosting;
+using Syncfusion.Maui.Toolkit.Hosting;
 
 namespace Haulier;
 
@@ -8,7 +12,11 @@ public static class MauiProgram
     public static MauiApp CreateMauiApp()
     {
         var builder = MauiApp.CreateBuilder();
-        builder.UseMauiApp<App>();
+        builder.UseMauiApp<App>()
+            .UseMauiCommunityToolkit()
+            .ConfigureMopups()
+            .ConfigureSyncfusionToolkit()
+            .ConfigureSyncfusionCore();
 
         builder.Services.AddSingleton<ISettingsService, Services.SettingsService>();
         builder.Services.AddSingleton<ILoggerService, Services.LoggerService>();

@@ -1,4 +1,4 @@
-// Stand-in for MAUI's pages, Application, navigation stacks and alerts, and the Mopups popup service.
+// Stand-in for MAUI's pages, Application, navigation stacks and alerts, and the Mopups popup service with its registration.
 using Microsoft.Maui.Controls;
 
 namespace Microsoft.Maui.Controls
@@ -145,5 +145,14 @@ namespace Mopups.Services
                 return Task.CompletedTask;
             }
         }
+    }
+}
+
+namespace Mopups.Hosting
+{
+    public static class PopupHosting
+    {
+        /// <summary>On a phone, registers the popup handlers; here the popups need none.</summary>
+        public static Microsoft.Maui.Hosting.MauiAppBuilder ConfigureMopups(this Microsoft.Maui.Hosting.MauiAppBuilder builder) => builder;
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for CommunityToolkit.Maui (Toast, DrawingView and its PNG export, IconTintColorBehavior)
-// and for Syncfusion's SfTextInputLayout and SfListView.
+// and for Syncfusion's SfTextInputLayout and SfListView, with the hosting registrations that MauiProgram calls.
 using System.Collections.ObjectModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
@@ -112,5 +112,32 @@ namespace Syncfusion.Maui.ListView
     public class ItemTappedEventArgs(object dataItem) : EventArgs
     {
         public object DataItem { get; } = dataItem;
+    }
+}
+
+namespace CommunityToolkit.Maui
+{
+    public static class ToolkitHosting
+    {
+        /// <summary>On a phone, registers the toolkit's handlers; here its controls need none.</summary>
+        public static Microsoft.Maui.Hosting.MauiAppBuilder UseMauiCommunityToolkit(this Microsoft.Maui.Hosting.MauiAppBuilder builder) => builder;
+    }
+}
+
+namespace Syncfusion.Maui.Toolkit.Hosting
+{
+    public static class ToolkitHosting
+    {
+        /// <summary>On a phone, registers SfTextInputLayout's handlers; here it needs none.</summary>
+        public static Microsoft.Maui.Hosting.MauiAppBuilder ConfigureSyncfusionToolkit(this Microsoft.Maui.Hosting.MauiAppBuilder builder) => builder;
+    }
+}
+
+namespace Syncfusion.Maui.Core.Hosting
+{
+    public static class CoreHosting
+    {
+        /// <summary>On a phone, registers the handlers SfListView rests on; here it needs none.</summary>
+        public static Microsoft.Maui.Hosting.MauiAppBuilder ConfigureSyncfusionCore(this Microsoft.Maui.Hosting.MauiAppBuilder builder) => builder;
     }
 }
