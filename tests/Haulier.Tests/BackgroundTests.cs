@@ -25,6 +25,23 @@ public class BackgroundTests
     }
 
     [Fact]
+    public async Task SyncGoesOnAfterARunFails()
+    {
+        await using var s = await Session.Start();
+        s.Downloaded();
+        var picture = Path.Combine(s.Phone.DataDir, "P.png");
+        File.WriteAllBytes(picture, [137, 80, 78, 71]);
+        s.Run($"item 1\ntap Delivered\nphoto {picture}\ntap camera.png\nanswer Take photo\nback\nanswer OK\nback");
+        foreach (var photo in Directory.GetFiles(Path.Combine(s.Phone.DataDir, "photo")))
+            File.Delete(photo);
+
+        s.Run("wait 300\nnetwork off\nitem 2\ntap Missed\ntype edNotes Gone\ntap Collection Missed\nback\nnetwork on");
+        Assert.Null(s.Node("103")["status_notes"]);
+        Assert.DoesNotContain("crash", s.Run("wait 300"));
+        Assert.Equal("failed", (string?)s.Node("103")["delivery_status"]);
+    }
+
+    [Fact]
     public async Task LocationIsSavedAndPostedInDriverModeWithALoadAndCredentials()
     {
         await using var s = await Session.Start();

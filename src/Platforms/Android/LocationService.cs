@@ -50,10 +50,17 @@ public class LocationService : Service
             {
                 Debug.Debug(TAG, "Location task is running...");
 
-                await Task.Run(() =>
+                try
                 {
-                    RunLocation();
-                });
+                    await Task.Run(() =>
+                    {
+                        return RunLocation();
+                    });
+                }
+                catch (Exception ex)
+                {
+                    Log.Info(TAG, "Error: " + ex.Message);
+                }
 
                 // Schedule the next run
                 handler?.PostDelayed(runnable!, interval * 60 * 1000);
@@ -72,7 +79,7 @@ public class LocationService : Service
 
 
 
-    async void RunLocation()
+    async Task RunLocation()
     {
         Log.Info(TAG, "Running Location");
 

@@ -51,10 +51,17 @@ public class SyncService : Service
             {
                 Debug.Debug(TAG, "Sync task is running...");
 
-                await Task.Run(() =>
+                try
                 {
-                    RunSync();
-                });
+                    await Task.Run(() =>
+                    {
+                        return RunSync();
+                    });
+                }
+                catch (Exception ex)
+                {
+                    Log.Info(TAG, "Error: " + ex.Message);
+                }
 
                 // Schedule the next run
                 handler?.PostDelayed(runnable!, interval * 60 * 1000);
@@ -73,7 +80,7 @@ public class SyncService : Service
 
 
 
-    async void RunSync()
+    async Task RunSync()
     {
         Log.Info(TAG, "Running Sync");
 
