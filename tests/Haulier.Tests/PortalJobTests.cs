@@ -24,6 +24,8 @@ public class PortalJobTests
         await using var s = await Session.Start();
         s.LogIn();
         Assert.Contains("error: Load ID is required", s.Run("tap Start new Delivery"));
+        Assert.Contains("alert: Error: Invalid Load ID", s.Run("type eLoadID 10O1\ntap Start new Delivery"));
+        Assert.DoesNotContain("DownloadStatusPopup", s.Run("answer OK"));
 
         var screen = s.Run("type eLoadID 9999\ntap Start new Delivery");
         Assert.Contains("== DownloadStatusPopup ==", screen);
@@ -81,6 +83,8 @@ public class PortalJobTests
         Assert.Contains("label lMode: Melnonia Mode", s.Run("tap melnonialogoicon.png\nanswer Yes"));
         Assert.True(App.GetService<ISettingsService>().MelnoniaMode);
         Assert.Contains("label lWorkingURL: https://staging.portal.example/", s.Run("tap lWorkingURL\nanswer Staging"));
+        Assert.Contains("label lWorkingURL: https://staging.portal.example/", s.Run("tap lWorkingURL\nanswer Cancel"));
+        Assert.Contains("== SelectLoad ==", s.Run("tap lHaulageCompany\nback"));
 
         Assert.Contains("== Login ==", s.Run("tap lHaulageCompany\nanswer Yes"));
         Assert.False((await App.GetService<IRefreshTokenService>().HasCredentials()).Item1);

@@ -45,7 +45,7 @@ public partial class SelectLoad : ContentPage
 
     async void HaulageCompany_Tapped(object sender, EventArgs e)
     {
-        string action = await DisplayActionSheet("Are you sure you want to log out?", "Yes", "Cancel");
+        string action = await DisplayActionSheet("Are you sure you want to log out?", "Cancel", "Yes");
 
         if (action == "Yes")
         {
@@ -70,6 +70,9 @@ public partial class SelectLoad : ContentPage
     async void ChangeURL_Tapped(object sender, EventArgs e)
     {
         var response = await DisplayActionSheet("Change Working URL?", "Cancel", null, "Live", "Staging");
+
+        if (response != "Live" && response != "Staging")
+            return;
 
         _settings.WorkingURL = response == "Staging" ? "https://staging.portal.example/" : "https://portal.example/";
         lWorkingURL.Text = _settings.WorkingURL;
@@ -124,7 +127,11 @@ public partial class SelectLoad : ContentPage
         using (await _loadLoading.Show())
         {
 
-            var id = int.Parse(LoadID);
+            if (!int.TryParse(LoadID, out var id))
+            {
+                await DisplayAlert("Error", "Invalid Load ID", "OK");
+                return;
+            }
 
             _downloadStatus.Reset(0, 0, 0, "", "", ProcessType.Download);
             load = await _api.DownloadLoad(id);
