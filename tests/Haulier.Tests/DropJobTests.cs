@@ -123,6 +123,7 @@ public class DropJobTests
         Assert.Contains("row 3:", s.Run("tap PHOTO\nphoto Photo.png\ntap Take Photo\nphoto Photo.png\ntap Gallery Photo\nphoto Photo.png\ntap Gallery Photo"));
         Assert.DoesNotContain("row 3:", s.Run("item 3\nanswer Yes"));
         Assert.Contains("== DeliveryList", s.Run("tap Save Images"));
+        Assert.DoesNotContain("row 3:", s.Run("tap PHOTO"));
         Assert.Equal(2, System.Text.Json.JsonSerializer.Deserialize<string[]>((string)s.Node("100")["photo"]!)!.Length);
     }
 

@@ -62,6 +62,8 @@ public partial class PhotoGallery : ContentPage
                 }
             }
 
+            Load?.Photos.Remove(photo);
+
             _database.Delete<Photo>(photo.ID);
 
             OnPropertyChanged(nameof(Photos));
@@ -150,7 +152,7 @@ public partial class PhotoGallery : ContentPage
         }
         catch (Exception ex)
         {
-            _ = ex;
+            await DisplayAlert("Error", ex.Message, "OK");
         }
 
         SavePhoto(photo);
@@ -175,7 +177,7 @@ public partial class PhotoGallery : ContentPage
         }
         catch (Exception ex)
         {
-            _ = ex;
+            await DisplayAlert("Error", ex.Message, "OK");
         }
 
         SavePhoto(photo);
