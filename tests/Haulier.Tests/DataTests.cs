@@ -65,6 +65,16 @@ public class DataTests
     }
 
     [Fact]
+    public async Task ADropThatFailsToSendIsNotLeftSyncing()
+    {
+        var delivery = SavedMultiDropLoad().Deliveries[0];
+        delivery.Synced = false;
+        Device.Network = false;
+        Assert.False(await App.GetService<IAPIService>().PutDelivery(delivery));
+        Assert.False(delivery.Syncing);
+    }
+
+    [Fact]
     public async Task DeletingALoadRemovesItsRowsAndFiles()
     {
         var load = SavedMultiDropLoad();

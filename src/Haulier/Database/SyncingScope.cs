@@ -21,6 +21,7 @@ namespace Haulier.Database
         {
             var stored = _database.Get<T>(_object.ID);
             stored.Syncing = false;
+            _object.Syncing = false;
 
             _database.Save(stored);
         }
