@@ -29,7 +29,7 @@ public class ConverterTests
     [Fact]
     public void ALoadReadsItsTimestampAndTransferFlag()
     {
-        var load = JsonSerializer.Deserialize<Load>("""{"title":"1001","date_delivery_day":"10122026083000","transfer":"1"}""")!;
+        var load = JsonSerializer.Deserialize<Load>("""{"title":"1001","date_delivery_day":"10122026083000","photo":[{"fid":"7"}],"transfer":"1"}""")!;
         Assert.Equal(new DateTime(2026, 12, 10, 8, 30, 0), load.DateDeliveryDay);
         Assert.True(load.Transfer);
         Assert.False(JsonSerializer.Deserialize<Load>("""{"transfer":"0"}""")!.Transfer);
@@ -45,7 +45,7 @@ public class ConverterTests
         Assert.Equal("""{"delivery_status":"failed","status_notes":"closed"}""", JsonSerializer.Serialize(delivery, options));
 
         var load = new Load { Driver = "Bob" };
-        options = new JsonSerializerOptions { Converters = { new SelectivePropertyJConvert<Load>([nameof(Load.Driver), nameof(Load.AppVersion)]) } };
-        Assert.Equal("""{"driver":"Bob","haulier_version":"1.0.0"}""", JsonSerializer.Serialize(load, options));
+        options = new JsonSerializerOptions { Converters = { new SelectivePropertyJConvert<Load>([nameof(Load.Driver), nameof(Load.AppVersion), nameof(Load.ExistingPhotos)]) } };
+        Assert.Equal("""{"driver":"Bob","haulier_version":"1.0.0","photo":"load"}""", JsonSerializer.Serialize(load, options));
     }
 }

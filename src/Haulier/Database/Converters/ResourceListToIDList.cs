@@ -12,12 +12,13 @@ namespace Haulier.Database.Converters
     {
         public override List<int>? Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
         {
+            reader.Skip();
             return [];
         }
 
         public override void Write(Utf8JsonWriter writer, List<int> value, JsonSerializerOptions options)
         {
-            JsonSerializer.Serialize("load", options);
+            JsonSerializer.Serialize(writer, "load", options);
         }
     }
 }
