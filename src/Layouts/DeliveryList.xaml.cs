@@ -76,6 +76,7 @@ public partial class DeliveryList : ContentPage
             _file.DeleteLoadFiles(Load);
 
             await Navigation.PopAsync();
+            return;
         }
 
         // if load details are not checked and its not melnonia

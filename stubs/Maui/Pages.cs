@@ -14,7 +14,8 @@ namespace Microsoft.Maui.Controls
         protected virtual bool OnBackButtonPressed() => false;
 
         internal void SendAppearing() => OnAppearing();
-        internal void SendDisappearing() => OnDisappearing();
+        public event EventHandler? Disappearing;
+        internal void SendDisappearing() { OnDisappearing(); Disappearing?.Invoke(this, EventArgs.Empty); }
         internal bool SendBackButtonPressed() => OnBackButtonPressed();
 
         public Task DisplayAlert(string title, string message, string cancel) => StandIn.Device.Nav.Ask(title, message, cancel);

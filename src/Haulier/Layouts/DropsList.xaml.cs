@@ -10,6 +10,7 @@ namespace Haulier.Layouts
         readonly IDatabaseService _database = App.GetService<IDatabaseService>();
         readonly ISettingsService _settings = App.GetService<ISettingsService>();
         readonly IFileService _file = App.GetService<IFileService>();
+        readonly IDispatcherTimer timer;
         private Load Load
         {
             get => (Load)GetValue(LoadProperty);
@@ -27,7 +28,11 @@ namespace Haulier.Layouts
                 {
                     //Take Photos
 
-                    await Navigation.PushModalAsync(new PhotoGallery(load));
+                    var gallery = new PhotoGallery(load);
+                    var closed = new TaskCompletionSource();
+                    gallery.Disappearing += (s, e) => closed.TrySetResult();
+                    await Navigation.PushModalAsync(gallery);
+                    await closed.Task;
 
                     await _api.PutLoadPhotos(load);
                 }));
@@ -43,7 +48,7 @@ namespace Haulier.Layouts
             }));
 
             // Create a Timer
-            IDispatcherTimer timer = Dispatcher.CreateTimer();
+            timer = Dispatcher.CreateTimer();
 
             // Set the timer interval
             timer.Interval = TimeSpan.FromMinutes(1);
@@ -63,6 +68,7 @@ namespace Haulier.Layouts
         protected override async void OnAppearing()
         {
             BindingContext = Load = _database.Get<Load>(Load.ID);
+            timer.Start();
 
             //If all deliveries are complete - clear down Load
             if (Load.Deliveries.Where(d => d.Complete && d.DeliveryStatus == DeliveryStatusOptions.Delivered).ToList().Count == Load.Deliveries.Count)
@@ -76,6 +82,7 @@ namespace Haulier.Layouts
 
                 //Navigate Back to Loads List
                 await Navigation.PopAsync();
+                return;
             }
 
             if (!Load.DriverDetailsChecked && !_settings.MelnoniaMode)
@@ -93,6 +100,7 @@ namespace Haulier.Layouts
         protected override void OnDisappearing()
         {
             Preferences.Default.Set("scroll", sv.ScrollY);
+            timer.Stop();
             base.OnDisappearing();
         }
         private async void LvDrops_ItemTapped(object sender, ItemTappedEventArgs e)
