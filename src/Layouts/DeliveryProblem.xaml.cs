@@ -128,6 +128,7 @@ public partial class DeliveryProblem : ContentPage
                     await Toast.Make("Failed to sync drop will try again later", ToastDuration.Short).Show();
                 }
             }
+            img?.Dispose();
 
 
             foreach (var drop in deliveries)
@@ -195,8 +196,9 @@ public partial class DeliveryProblem : ContentPage
         {
             await DisplayAlert("Error", "Please enable camera permissions in settings", "OK");
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            await DisplayAlert("Error", ex.Message, "OK");
         }
     }
 

@@ -38,7 +38,7 @@ public partial class GetSignature : ContentPage
 
         using (await _loading.Show())
         {
-            Stream img = await DrawingViewService.GetImageStream(ImageLineOptions.FullCanvas(dvSignature.Lines, new(300, 300), Brush.White, new(300, 300)));
+            using Stream img = await DrawingViewService.GetImageStream(ImageLineOptions.FullCanvas(dvSignature.Lines, new(300, 300), Brush.White, new(300, 300)));
 
             foreach (Delivery delivery in Deliveries)
             { 

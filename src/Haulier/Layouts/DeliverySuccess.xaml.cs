@@ -112,6 +112,7 @@ public partial class DeliverySuccess : ContentPage
                     await Toast.Make("Failed to sync drop will try again later").Show();
                 }
             }
+            img?.Dispose();
             foreach (var drop in deliveries)
             {
                 _ = Task.Run(async () =>
@@ -177,9 +178,9 @@ public partial class DeliverySuccess : ContentPage
         {
             await DisplayAlert("Error", "Please enable camera permissions in settings", "OK");
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-
+            await DisplayAlert("Error", ex.Message, "OK");
         }
     }
     private async void Photos_SelectionChanged(object sender, SelectionChangedEventArgs e)
