@@ -1,29 +1,22 @@
 using Haulier.Services.Interface;
 
-namespace Haulier.Database
+namespace Haulier.Database;
+
+public class SyncingScope : IDisposable
 {
-    public class SyncingScope<T>
-        : IDisposable
-        where T : class, IObject, new()
+    private readonly IDatabaseService _database = App.GetService<IDatabaseService>();
+    private readonly IObject _object;
+
+    public SyncingScope(IObject @object)
     {
-        private readonly T _object;
-        private readonly IDatabaseService _database = App.GetService<IDatabaseService>();
+        _object = @object;
+        _object.Syncing = true;
+        _database.Save<IObject>(_object);
+    }
 
-        public SyncingScope(T @object)
-        {
-            _object = @object;
-            _object.Syncing = true;
-
-            _database.Save(_object);
-        }
-
-        public void Dispose()
-        {
-            var stored = _database.Get<T>(_object.ID);
-            stored.Syncing = false;
-            _object.Syncing = false;
-
-            _database.Save(stored);
-        }
+    public void Dispose()
+    {
+        _object.Syncing = false;
+        _database.Save<IObject>(_object);
     }
 }
