@@ -30,7 +30,7 @@ public partial class CheckDriver : ContentPage
             () => ((SfTextInputLayout)eDriver.Parent!).HasError = string.IsNullOrEmpty(Load.Driver),
             () => ((SfTextInputLayout)eRegistration.Parent!).HasError = string.IsNullOrEmpty(Load.Registration),
         }.Select(validate => validate()).ToList();
-        return validators.All(isValid => isValid == false);
+        return validators.All(hasError => hasError == false);
     }
 
     private async void ConfirmButton_Clicked(object sender, EventArgs e)

@@ -130,12 +130,12 @@ public partial class DeliveryList : ContentPage
                 break;
             case "Send Logs":
 
-                var logDir = App.GetService<ILoggerService>().GetLogFileDir();
+                var logFilePath = App.GetService<ILoggerService>().GetLogFilePath();
 
-                if (logDir == null)
+                if (logFilePath == null)
                     return;
 
-                await App.GetService<IEmailService>().SendEmail("Log for $" + App.GetService<IFunctionsService>().GetLatestLoad().Title, "", new string[] { "logs@haulage.example" }, new string[] { logDir });
+                await App.GetService<IEmailService>().SendEmail("Log for $" + App.GetService<IFunctionsService>().GetLatestLoad().Title, "", new string[] { "logs@haulage.example" }, new string[] { logFilePath });
 
                 break;
             case "Email Load":

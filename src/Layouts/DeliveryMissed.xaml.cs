@@ -45,8 +45,8 @@ namespace Haulier.Layouts
             {
                 using (await _loading.Show("Saving delivery"))
                 {
-                    List<Delivery> delveries = _function.GetDeliveries(Delivery);
-                    foreach (Delivery delivery in delveries)
+                    List<Delivery> deliveries = _function.GetDeliveries(Delivery);
+                    foreach (Delivery delivery in deliveries)
                     {
                         delivery.DeliveryStatus = DeliveryStatusOptions.DeliveryMissed;
                         delivery.NoteMadeByDriver = Delivery.NoteMadeByDriver;
@@ -63,10 +63,10 @@ namespace Haulier.Layouts
                         _ = Task.Run(async () => { _ = await _api.PutDeliveryPhotos(delivery); });
                     }
 
-                    (bool, GPSLocation?) cousin = await _location.GetCurrentLocation();
-                    if (cousin.Item1)
+                    (bool, GPSLocation?) currentLocation = await _location.GetCurrentLocation();
+                    if (currentLocation.Item1)
                     {
-                        GPSLocation? location = cousin.Item2;
+                        GPSLocation? location = currentLocation.Item2;
                         if (location != null)
                         {
                             Load? current = _database.Get<Load>(Delivery.LoadID);

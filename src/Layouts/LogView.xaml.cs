@@ -27,11 +27,11 @@ public partial class LogView : ContentPage
 
         private void LoadLogs()
         {
-            string? logFileDir = App.GetService<ILoggerService>().GetLogFileDir();
-            if (logFileDir == null) return;
-            if (File.Exists(logFileDir))
+            string? logFilePath = App.GetService<ILoggerService>().GetLogFilePath();
+            if (logFilePath == null) return;
+            if (File.Exists(logFilePath))
             {
-                var logLines  = File.ReadLines(logFileDir).ToList();
+                var logLines  = File.ReadLines(logFilePath).ToList();
                 var logsCollection = new ObservableCollection<string>();
                 foreach (var line in logLines)
                 {

@@ -62,7 +62,7 @@ public partial class Login : ContentPage
             () => ((SfTextInputLayout)ePassword.Parent).HasError = string.IsNullOrEmpty(Password)
         }
        .Select(validate => validate()).ToList()
-       .All(isValid => !isValid);
+       .All(hasError => !hasError);
 
     private async void LoginClicked(object sender, EventArgs args)
     {

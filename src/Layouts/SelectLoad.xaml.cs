@@ -19,7 +19,7 @@ public partial class SelectLoad : ContentPage
     private readonly IDatabaseService _database = App.GetService<IDatabaseService>();
     private readonly ILocationService _location = App.GetService<ILocationService>();
     private readonly IFunctionsService _functions = App.GetService<IFunctionsService>();
-    private Load? l;
+    private Load? _latestLoad;
     private readonly LoadLoading _loadLoading;
     private string _loadID = string.Empty;
     public string LoadID
@@ -80,9 +80,9 @@ public partial class SelectLoad : ContentPage
 
     async void ResumeButton_Clicked(object sender, EventArgs e)
     {
-        if (l != null)
+        if (_latestLoad != null)
         {
-            await Navigation.PushAsync(new DeliveryList(l));
+            await Navigation.PushAsync(new DeliveryList(_latestLoad));
         }
         else
         {
@@ -97,7 +97,7 @@ public partial class SelectLoad : ContentPage
             ValidateLoadID
         }.Select(validate => validate());
 
-        return validations.All(isValid => !isValid);
+        return validations.All(hasError => !hasError);
     }
 
     bool ValidateLoadID() => eLoadID.Parent is Syncfusion.Maui.Toolkit.TextInputLayout.SfTextInputLayout view && (view.HasError = string.IsNullOrEmpty(LoadID));
@@ -111,7 +111,7 @@ public partial class SelectLoad : ContentPage
         }
 
         //checks if the loaded load has already been downloaded or not.
-        if (l != null && l.Title.ToString().Equals(LoadID.Trim()))
+        if (_latestLoad != null && _latestLoad.Title.Equals(LoadID.Trim()))
         {
             var answer = await DisplayAlert("Warning", "This load has already been downloaded to this phone, tap Continue to re-download", "Continue", "Cancel");
 
@@ -194,14 +194,14 @@ public partial class SelectLoad : ContentPage
 
 
         //gets latest downloaded load
-        l = _functions.GetLatestLoad();
+        _latestLoad = _functions.GetLatestLoad();
 
         //makes it so you can only click if you have a previous load
-        if (l != null)
+        if (_latestLoad != null)
         {
             bResume.IsEnabled = true;
             bResume.Text = "Resume Load";
-            lResume.Text = l.Title;
+            lResume.Text = _latestLoad.Title;
         }
 
         await _location.CheckAndRequestLocationPermission(Navigation); //checks for permissions before going to the next page.

@@ -17,7 +17,7 @@ public class ConverterTests
              "attachments":"[{\"filename\":\"plan.pdf\",\"url\":\"http://x/plan.pdf\"}]","signature":null}
             """)!;
 
-        Assert.Equal((51, 0, 2, 9), (delivery.Nid, delivery.DelvieryID, delivery.Sequence, delivery.SiteNid));
+        Assert.Equal((51, 0, 2, 9), (delivery.Nid, delivery.DeliveryID, delivery.Sequence, delivery.SiteNid));
         Assert.Equal(DeliveryTypeOptions.Collection, delivery.Type);
         Assert.Equal(DeliveryStatusOptions.DeliveredWithProblem, delivery.DeliveryStatus);
         Assert.Null(delivery.ExistingDispatchPhotos);

@@ -17,14 +17,14 @@ namespace Haulier.Database.Models
         [JsonPropertyName("delivery_id")]
         [Column("delivery_id")]
         [JsonConverter(typeof(StringToIntJConvert))]
-        public int DelvieryID
+        public int DeliveryID
         {
             get => _deliveryID;
             set
             {
                 _deliveryID = value;
 
-                OnPropertyChanged(nameof(DelvieryID));
+                OnPropertyChanged(nameof(DeliveryID));
             }
         }
 

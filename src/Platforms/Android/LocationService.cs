@@ -5,7 +5,6 @@ using Android.Runtime;
 using Android.Util;
 using Haulier.Database.Models;
 using Haulier.Services.Interface;
-using Debug = Android.Util.Log;
 
 namespace Haulier.Platforms.Android;
 
@@ -36,7 +35,7 @@ public class LocationService : Service
 
     public override StartCommandResult OnStartCommand(Intent? intent, [GeneratedEnum] StartCommandFlags flags, int startId)
     {
-        Debug.Debug(TAG, "Service Started");
+        Log.Debug(TAG, "Service Started");
 
         try
         {
@@ -48,7 +47,7 @@ public class LocationService : Service
 
             runnable = async () =>
             {
-                Debug.Debug(TAG, "Location task is running...");
+                Log.Debug(TAG, "Location task is running...");
 
                 try
                 {
@@ -113,6 +112,6 @@ public class LocationService : Service
             handler.RemoveCallbacks(runnable);
         }
 
-        Debug.Debug(TAG, "Service Stopped");
+        Log.Debug(TAG, "Service Stopped");
     }
 }

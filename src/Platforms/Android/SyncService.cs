@@ -6,7 +6,6 @@ using Android.Util;
 using Haulier.Services.Interface;
 using System.Dynamic;
 using System.Text.Json;
-using Debug = Android.Util.Log;
 
 
 namespace Haulier.Platforms.Android;
@@ -37,7 +36,7 @@ public class SyncService : Service
 
     public override StartCommandResult OnStartCommand(Intent? intent, [GeneratedEnum] StartCommandFlags flags, int startId)
     {
-        Debug.Debug(TAG, "Service Started");
+        Log.Debug(TAG, "Service Started");
 
         try
         {
@@ -49,7 +48,7 @@ public class SyncService : Service
 
             runnable = async () =>
             {
-                Debug.Debug(TAG, "Sync task is running...");
+                Log.Debug(TAG, "Sync task is running...");
 
                 try
                 {
@@ -127,7 +126,7 @@ public class SyncService : Service
             handler.RemoveCallbacks(runnable);
         }
 
-        Debug.Debug(TAG, "Service Stopped");
+        Log.Debug(TAG, "Service Stopped");
     }
 
 

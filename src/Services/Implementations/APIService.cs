@@ -138,7 +138,7 @@ public class APIService(Interface.ISettingsService settings, Interface.IRefreshT
             {
                 delivery.SortedIndex = i + 1;
                 delivery.MultiDrop = sites[i].Count() > 1;
-                delivery.DeliveryIDsList = string.Join(", ", sites[i].Select(d => d.DelvieryID));
+                delivery.DeliveryIDsList = string.Join(", ", sites[i].Select(d => d.DeliveryID));
             }
         }
 

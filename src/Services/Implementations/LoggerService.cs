@@ -10,13 +10,13 @@ public class LoggerService : ILoggerService
 
     public void Error(string message) => Write(LogLevel.Error, message);
 
-    public string? GetLogFileDir() => Path.Combine(FileSystem.AppDataDirectory, "haulier.log");
+    public string? GetLogFilePath() => Path.Combine(FileSystem.AppDataDirectory, "haulier.log");
 
     private void Write(LogLevel level, string message)
     {
         lock (_lock)
         {
-            File.AppendAllText(GetLogFileDir()!, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} [{level}] {message}{Environment.NewLine}");
+            File.AppendAllText(GetLogFilePath()!, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} [{level}] {message}{Environment.NewLine}");
         }
     }
 }

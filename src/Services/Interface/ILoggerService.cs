@@ -4,6 +4,6 @@ namespace Haulier.Services.Interface
 	{
 		void Info(string message);
 		void Error(string message);
-		string? GetLogFileDir();
+		string? GetLogFilePath();
 	}
 }

@@ -3,7 +3,7 @@ using Haulier.Database.Models;
 
 namespace Haulier.Converter;
 
-public class StringStripCarriageRetunsConverter : IValueConverter
+public class StringStripCarriageReturnsConverter : IValueConverter
 {
     public object Convert(object? value, Type? targetType, object? parameter, CultureInfo? culture)
     {
