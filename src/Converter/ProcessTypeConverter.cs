@@ -7,11 +7,9 @@ public class ProcessTypeConverter : IValueConverter
 {
     public object Convert(object? value, Type? targetType, object? parameter, CultureInfo? culture)
     {
-        if (value is Services.ProcessType)
+        if (value is ProcessType processType)
         {
-            ProcessType processtype = (ProcessType)value;
-
-            return processtype switch
+            return processType switch
             {
                 ProcessType.Download => "Downloading",
                 ProcessType.Upload => "Uploading",
@@ -22,7 +20,7 @@ public class ProcessTypeConverter : IValueConverter
         return "Downloading";
     }
 
-    public object ConvertBack(object? value, Type? targettype, object? parameter, CultureInfo? culture)
+    public object ConvertBack(object? value, Type? targetType, object? parameter, CultureInfo? culture)
     {
         throw new NotSupportedException();
     }

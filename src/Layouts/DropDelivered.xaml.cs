@@ -66,7 +66,7 @@ public partial class DropDelivered : ContentPage, INotifyPropertyChanged
             return;
         }
 
-        using (var load = await _loading.Show())
+        using (await _loading.Show())
         {
             if (Delivery.MultiDrop)
             {

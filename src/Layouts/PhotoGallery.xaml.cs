@@ -140,14 +140,12 @@ public partial class PhotoGallery : ContentPage
         {
             photo = await MediaPicker.Default.PickPhotoAsync();
         }
-        catch (FeatureNotSupportedException mee)
+        catch (FeatureNotSupportedException)
         {
-            _ = mee;
             await DisplayAlert("Error", "Photo Gallery not supported", "OK");
         }
-        catch (PermissionException pe)
+        catch (PermissionException)
         {
-            _ = pe;
             await DisplayAlert("Error", "Please enable camera permissions in settings", "OK");
         }
         catch (Exception ex)
@@ -165,14 +163,12 @@ public partial class PhotoGallery : ContentPage
         {
             photo = await MediaPicker.Default.CapturePhotoAsync();
         }
-        catch (FeatureNotSupportedException mee)
+        catch (FeatureNotSupportedException)
         {
-            _ = mee;
             await DisplayAlert("Error", "Taking photos is not supported on this device. Please use Photo Gallery instead", "OK");
         }
-        catch (PermissionException pe)
+        catch (PermissionException)
         {
-            _ = pe;
             await DisplayAlert("Error", "Please enable camera permissions in settings", "OK");
         }
         catch (Exception ex)

@@ -33,8 +33,8 @@ public class OnOrientationExtension<T> : IMarkupExtension<BindingBase>
         
         var source = new OnOrientationSource<T>
         {
-            PortraitValue = converter != null && (object)Portrait is string portraitText ? (T)converter.ConvertFromInvariantString(portraitText) : Portrait,
-            LandscapeValue = converter != null && (object)Landscape is string landscapeText ? (T)converter.ConvertFromInvariantString(landscapeText) : Landscape
+            PortraitValue = converter != null && Portrait is string portraitText ? (T)converter.ConvertFromInvariantString(portraitText) : Portrait,
+            LandscapeValue = converter != null && Landscape is string landscapeText ? (T)converter.ConvertFromInvariantString(landscapeText) : Landscape
         };
 
         return new Binding

@@ -42,7 +42,7 @@ namespace Haulier.Database.Converters
             JsonSerializerOptions options)
         {
             var utcNow = DateTime.Now.ToUniversalTime();
-            var epoch = (utcNow - new DateTime(1970,1,1)).TotalSeconds;
+            var epoch = (utcNow - DateTime.UnixEpoch).TotalSeconds;
            
             var proxy = new LoadProxy { ID = value.ID,
                 Name = value.Registration,

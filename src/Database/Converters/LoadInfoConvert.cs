@@ -12,10 +12,8 @@ namespace Haulier.Database.Converters
             Type typeToConvert,
             JsonSerializerOptions options)
         {
-            var jObj = JsonSerializer.Deserialize<LoadInfo>(ref reader, options) 
+            return JsonSerializer.Deserialize<LoadInfo>(ref reader, options)
                     ?? throw new Exception("Unable to deserialize Load Info");
-
-            return jObj;
         }
 
         public override void Write(Utf8JsonWriter writer, LoadInfo value, JsonSerializerOptions options)
