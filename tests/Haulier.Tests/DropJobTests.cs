@@ -55,6 +55,8 @@ public class DropJobTests
         Assert.DoesNotContain("row 4:", s.Screen);
 
         Assert.Contains("toast: Drop data synced", s.Run("gps 52.4 -1.4\ntap Delivered"));
+        // The photos and signatures go up in the background after the page closes.
+        SpinWait.SpinUntil(() => s.Node("101")["signature"] != null && s.Node("102")["signature"] != null, 20000);
         foreach (var nid in new[] { "101", "102" })
         {
             var node = s.Node(nid);
